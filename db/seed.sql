@@ -1,0 +1,18 @@
+-- The plainest master data that lets every page open: one company on two exchange segments, the
+-- segment the sign-in stand-in names (seg_id 1 = NSE-CM = exch_internalId 1), and the menu rows.
+insert into tbl_master_company values ('COM0000001', 'Demo Securities Ltd');
+insert into tbl_master_exchange values (1, 'NSE'), (2, 'BSE');
+insert into tbl_master_companyExchange values (1, 'COM0000001', 1, 'CM', 'CLEARING MEMBER'), (2, 'COM0000001', 2, 'CM', 'CLEARING MEMBER');
+insert into tbl_master_segment values (1, 'NSE-CM'), (2, 'BSE-CM');
+insert into tbl_trans_menu (mnu_menuLink, mnu_segmentid) values
+  ('/management/TransactionCharge.aspx', 1), ('/management/RiskProfileParameterPopUp.aspx', 1),
+  ('/management/DISMasterUpload.aspx', 1), ('/management/GenerateQtrTransfers.aspx', 1);
+
+insert into Master_Products values (1, 'Nifty Futures', 'NIFTY');
+insert into Master_ChargeGroup values ('BRKG', 'Brokerage', '2'), ('STT', 'Securities Transaction Tax', '2');
+insert into Config_TranCharge (TranCharge_CompanyID, TranCharge_ExchangeSegmentID, TranCharge_ChargeGroupID, TranCharge_ProductSeriesID,
+  TranCharge_AssetID, TranCharge_Group, TranCharge_PrdType, TranCharge_Rate1, TranCharge_DateFrom, TranCharge_DateTo, TranCharge_STApplicable, TranCharge_ApplicableFor) values
+  ('COM0000001', 1, 'BRKG', 0, null, null, null, 0.03, '2025-04-01', '2026-03-31', 'Y', 'B'),
+  ('COM0000001', 1, 'BRKG', 0, null, null, null, 0.025, '2026-04-01', null, 'Y', 'B'),
+  ('COM0000001', 1, 'STT', 1, 1, null, 'FUT', 0.1, '2026-04-01', null, 'N', 'S'),
+  ('COM0000001', 2, 'BRKG', 0, null, null, null, 0.04, '2026-04-01', null, 'Y', 'B');

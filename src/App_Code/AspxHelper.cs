@@ -1,0 +1,6 @@
+/// <summary>
+/// Page helper; the pages in this code only create it.
+/// </summary>
+public class AspxHelper
+{
+}

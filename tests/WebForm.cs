@@ -1,0 +1,70 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using Npgsql;
+
+// The test side of a Web Forms page: GET it, then post it back as a browser does, with every
+// field's current value, the chosen values and the event target. Site and database come from run.sh.
+public class WebForm
+{
+    static readonly string Site = Environment.GetEnvironmentVariable("ERP_URL") ?? "http://127.0.0.1:8080/erp/";
+    public static readonly string Db = Environment.GetEnvironmentVariable("ERP_DB") ?? "Host=127.0.0.1;Username=postgres;Password=postgres;Database=erp";
+    readonly HttpClient http = new(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(Site) };
+    string path;
+    public string Html { get; private set; }
+    public HttpResponseMessage Response { get; private set; }
+    public byte[] Body { get; private set; }
+
+    public async Task<string> Get(string page)
+    {
+        path = page;
+        return await Read(await http.GetAsync(page));
+    }
+
+    async Task<string> Read(HttpResponseMessage response)
+    {
+        Response = response;
+        Body = await response.Content.ReadAsByteArrayAsync();
+        if (response.Content.Headers.ContentDisposition == null) Html = System.Text.Encoding.UTF8.GetString(Body);
+        return Html;
+    }
+
+    static Dictionary<string, string> Attributes(string tag) =>
+        Regex.Matches(tag, "([\\w-]+)=\"([^\"]*)\"").GroupBy(m => m.Groups[1].Value.ToLower()).ToDictionary(g => g.Key, g => WebUtility.HtmlDecode(g.First().Groups[2].Value));
+
+    public Dictionary<string, string> Fields()
+    {
+        var form = new Dictionary<string, string>();
+        foreach (Match m in Regex.Matches(Html, "<input([^>]*)>"))
+        {
+            var a = Attributes(m.Groups[1].Value);
+            string type = a.GetValueOrDefault("type", "text");
+            if (!a.ContainsKey("name") || a.ContainsKey("disabled") || type is "submit" or "button" || (type is "checkbox" or "radio" && !a.ContainsKey("checked"))) continue;
+            form[a["name"]] = a.GetValueOrDefault("value", type == "checkbox" ? "on" : "");
+        }
+        foreach (Match m in Regex.Matches(Html, "<select([^>]*)>(.*?)</select>", RegexOptions.Singleline))
+        {
+            var a = Attributes(m.Groups[1].Value);
+            var options = Regex.Matches(m.Groups[2].Value, "<option([^>]*)>").Select(o => Attributes(o.Groups[1].Value)).ToList();
+            var chosen = options.FirstOrDefault(o => o.ContainsKey("selected")) ?? options.FirstOrDefault();
+            if (!a.ContainsKey("disabled") && chosen != null) form[a["name"]] = chosen["value"];
+        }
+        return form;
+    }
+
+    public async Task<string> Post(string target, string argument = "", params (string Name, string Value)[] values)
+    {
+        var form = Fields();
+        form["__EVENTTARGET"] = target;
+        form["__EVENTARGUMENT"] = argument;
+        foreach (var (name, value) in values)
+            if (value == null) form.Remove(name); else form[name] = value;
+        return await Read(await http.PostAsync(path, new FormUrlEncodedContent(form)));
+    }
+
+    public static object Scalar(string sql)
+    {
+        using var con = new NpgsqlConnection(Db);
+        con.Open();
+        return new NpgsqlCommand(sql, con).ExecuteScalar();
+    }
+}
