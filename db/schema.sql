@@ -32,3 +32,147 @@ begin
   update Config_TranCharge set TranCharge_DateTo = null where TranCharge_ID = previous;
   return deleted;
 end $$;
+
+-- RiskProfileParameterPopUp. ShowEditModeValue reads the config tables by column index, so the column
+-- order is fixed: id, code, segment, date from, date to, then the saved values in the save's order.
+create table Master_TradingProfile (TradingProfile_Code text, TradingProfile_Name text, TradingProfile_Type text);
+create table master_dpaccounts (DPAccounts_ID int primary key, DPAccounts_ShortName text, DPAccounts_AccountType text, DPAccounts_ClientID text);
+
+-- Each save inserts a row when its ID is 0, else updates that row; it returns the rows it wrote.
+create table Config_RiskProfile (RiskProfile_ID serial primary key,
+  RiskProfile_Code text,
+  RiskProfile_SegmentID int,
+  RiskProfile_DateFrom timestamp,
+  RiskProfile_DateTo timestamp,
+  RiskProfile_PendingSalesHaircut numeric(18,2),
+  RiskProfile_PendingPurchasesMarkup numeric(18,2),
+  RiskProfile_DayEndExposureLimit numeric(18,2),
+  RiskProfile_PeakExposureLimit numeric(18,2),
+  RiskProfile_ObligationLimit numeric(18,2),
+  RiskProfile_ConsiderHoldbackStocks boolean,
+  RiskProfile_ApplicableHaircutRates int,
+  RiskProfile_FlatHaircut numeric(18,2),
+  RiskProfile_VARMarkup numeric(18,2),
+  RiskProfile_HoldbackHaircut numeric(18,2),
+  RiskProfile_UnApprovedHaircut numeric(18,2),
+  RiskProfile_FDRHaircut numeric(18,2),
+  RiskProfile_ConsiderClearBalance boolean,
+  RiskProfile_MinimumCashDeposit numeric(18,2),
+  RiskProfile_MinimumCashComponent numeric(18,2),
+  RiskProfile_MinimumRequiredBalanceForUpload numeric(18,2),
+  RiskProfile_ExchangeMarginMarkup numeric(18,2),
+  RiskProfile_ExposureMarginRate numeric(18,2),
+  RiskProfile_PermissibleMarginShortage numeric(18,2),
+  RiskProfile_MarginShortagePenalty numeric(18,2),
+  RiskProfile_LimitViolationPenalty numeric(18,2),
+  RiskProfile_InterestOnMarginShortage numeric(18,2),
+  RiskProfile_DefaultMinimumUpload numeric(18,2),
+  RiskProfile_TopUpUploadAmount numeric(18,2),
+  RiskProfile_TopUpUploadCriterion numeric(18,2),
+  RiskProfile_MaxCollateralValue numeric(18,2),
+  RiskProfile_MaxUploadValue numeric(18,2),
+  RiskProfile_RunningDebitBalanceAmount numeric(18,2),
+  RiskProfile_RunningDebitBalanceFor numeric(18,2),
+  RiskProfile_UploadFormula text,
+  RiskProfile_FOMarginFormula text,
+  RiskProfile_CreateUser int,
+  RiskProfile_CreateDateTime timestamp,
+  RiskProfile_ModifyUser int,
+  RiskProfile_ModifyDateTime timestamp,
+  RiskProfile_ModifyCount int default 0,
+  RiskProfile_ConsiderHoldingPOAMargin int);
+create function InsertRiskProfileSettings(RiskProfile_Code text, RiskProfile_SegmentID int, RiskProfile_DateFrom timestamp, RiskProfile_PendingSalesHaircut numeric(18,2), RiskProfile_PendingPurchasesMarkup numeric(18,2), RiskProfile_DayEndExposureLimit numeric(18,2), RiskProfile_PeakExposureLimit numeric(18,2), RiskProfile_ObligationLimit numeric(18,2), RiskProfile_ConsiderHoldbackStocks boolean, RiskProfile_ConsiderHoldingPOAMargin boolean, RiskProfile_ApplicableHaircutRates int, RiskProfile_FlatHaircut numeric(18,2), RiskProfile_VARMarkup numeric(18,2), RiskProfile_HoldbackHaircut numeric(18,2), RiskProfile_UnApprovedHaircut numeric(18,2), RiskProfile_FDRHaircut numeric(18,2), RiskProfile_ConsiderClearBalance boolean, RiskProfile_MinimumCashDeposit numeric(18,2), RiskProfile_MinimumCashComponent numeric(18,2), RiskProfile_MinimumRequiredBalanceForUpload numeric(18,2), RiskProfile_ExchangeMarginMarkup numeric(18,2), RiskProfile_ExposureMarginRate numeric(18,2), RiskProfile_PermissibleMarginShortage numeric(18,2), RiskProfile_MarginShortagePenalty numeric(18,2), RiskProfile_LimitViolationPenalty numeric(18,2), RiskProfile_InterestOnMarginShortage numeric(18,2), RiskProfile_DefaultMinimumUpload numeric(18,2), RiskProfile_TopUpUploadAmount numeric(18,2), RiskProfile_TopUpUploadCriterion numeric(18,2), RiskProfile_MaxCollateralValue numeric(18,2), RiskProfile_MaxUploadValue numeric(18,2), RiskProfile_RunningDebitBalanceAmount numeric(18,2), RiskProfile_RunningDebitBalanceFor numeric(18,2), RiskProfile_UploadFormula text, RiskProfile_FOMarginFormula text, RiskProfile_CreateUser int, RiskProfile_ID int) returns integer language plpgsql as $$
+#variable_conflict use_variable
+declare id int := RiskProfile_ID; n int;
+begin
+  if id = 0 then
+    insert into Config_RiskProfile (RiskProfile_CreateUser, RiskProfile_CreateDateTime) values (RiskProfile_CreateUser, localtimestamp) returning Config_RiskProfile.RiskProfile_ID into id;
+  else
+    update Config_RiskProfile t set RiskProfile_ModifyCount = t.RiskProfile_ModifyCount + 1, RiskProfile_ModifyUser = RiskProfile_CreateUser, RiskProfile_ModifyDateTime = localtimestamp where t.RiskProfile_ID = id;
+  end if;
+  update Config_RiskProfile t set RiskProfile_Code = RiskProfile_Code, RiskProfile_SegmentID = RiskProfile_SegmentID, RiskProfile_DateFrom = RiskProfile_DateFrom, RiskProfile_PendingSalesHaircut = RiskProfile_PendingSalesHaircut, RiskProfile_PendingPurchasesMarkup = RiskProfile_PendingPurchasesMarkup, RiskProfile_DayEndExposureLimit = RiskProfile_DayEndExposureLimit, RiskProfile_PeakExposureLimit = RiskProfile_PeakExposureLimit, RiskProfile_ObligationLimit = RiskProfile_ObligationLimit, RiskProfile_ConsiderHoldbackStocks = RiskProfile_ConsiderHoldbackStocks, RiskProfile_ConsiderHoldingPOAMargin = RiskProfile_ConsiderHoldingPOAMargin::int, RiskProfile_ApplicableHaircutRates = RiskProfile_ApplicableHaircutRates, RiskProfile_FlatHaircut = RiskProfile_FlatHaircut, RiskProfile_VARMarkup = RiskProfile_VARMarkup, RiskProfile_HoldbackHaircut = RiskProfile_HoldbackHaircut, RiskProfile_UnApprovedHaircut = RiskProfile_UnApprovedHaircut, RiskProfile_FDRHaircut = RiskProfile_FDRHaircut, RiskProfile_ConsiderClearBalance = RiskProfile_ConsiderClearBalance, RiskProfile_MinimumCashDeposit = RiskProfile_MinimumCashDeposit, RiskProfile_MinimumCashComponent = RiskProfile_MinimumCashComponent, RiskProfile_MinimumRequiredBalanceForUpload = RiskProfile_MinimumRequiredBalanceForUpload, RiskProfile_ExchangeMarginMarkup = RiskProfile_ExchangeMarginMarkup, RiskProfile_ExposureMarginRate = RiskProfile_ExposureMarginRate, RiskProfile_PermissibleMarginShortage = RiskProfile_PermissibleMarginShortage, RiskProfile_MarginShortagePenalty = RiskProfile_MarginShortagePenalty, RiskProfile_LimitViolationPenalty = RiskProfile_LimitViolationPenalty, RiskProfile_InterestOnMarginShortage = RiskProfile_InterestOnMarginShortage, RiskProfile_DefaultMinimumUpload = RiskProfile_DefaultMinimumUpload, RiskProfile_TopUpUploadAmount = RiskProfile_TopUpUploadAmount, RiskProfile_TopUpUploadCriterion = RiskProfile_TopUpUploadCriterion, RiskProfile_MaxCollateralValue = RiskProfile_MaxCollateralValue, RiskProfile_MaxUploadValue = RiskProfile_MaxUploadValue, RiskProfile_RunningDebitBalanceAmount = RiskProfile_RunningDebitBalanceAmount, RiskProfile_RunningDebitBalanceFor = RiskProfile_RunningDebitBalanceFor, RiskProfile_UploadFormula = RiskProfile_UploadFormula, RiskProfile_FOMarginFormula = RiskProfile_FOMarginFormula where t.RiskProfile_ID = id;
+  get diagnostics n = row_count;
+  return n;
+end $$;
+create table Config_DeliveryProfile (DeliveryProfile_ID serial primary key,
+  DeliveryProfile_Code text,
+  DeliveryProfile_SegmentID int,
+  DeliveryProfile_DateFrom timestamp,
+  DeliveryProfile_DateTo timestamp,
+  DeliveryProfile_OutgoingDeliveries int,
+  DeliveryProfile_DesignatedBenAccount int,
+  DeliveryProfile_HoldbackEntireDeliveries boolean,
+  DeliveryProfile_MarkupOnDebitBalance numeric(18,2),
+  DeliveryProfile_MaxHoldingPeriod int,
+  DeliveryProfile_AcceptThirdParty boolean,
+  DeliveryProfile_ConsiderPendingPurchases boolean,
+  DeliveryProfile_ConsiderMarginStocks boolean,
+  DeliveryProfile_CosiderHoldbackStocks boolean,
+  DeliveryProfile_ConsiderDPStocks boolean,
+  DeliveryProfile_AuctionDebitRule int,
+  DeliveryProfile_MarkupForAuctionDebit numeric(18,2),
+  DeliveryProfile_ShortDeliveryPenalty numeric(18,2),
+  DeliveryProfile_CreateUser int,
+  DeliveryProfile_CreateDateTime timestamp,
+  DeliveryProfile_ModifyUser int,
+  DeliveryProfile_ModifyDateTime timestamp,
+  DeliveryProfile_NoPartialHoldback text,
+  DeliveryProfile_DebitGrace numeric(18,2),
+  DeliveryProfile_ExcludeAutoHldbk boolean,
+  DeliveryProfile_ConsiderCashmarginDep boolean,
+  DeliveryProfile_DeductedUnclearReceipts boolean,
+  DeliveryProfile_DeductedUnclearReceiptsmrgnDep boolean,
+  DeliveryProfile_BenifitPendingPurchase boolean,
+  DeliveryProfile_AddBackPendingSales boolean,
+  DeliveryProfile_GiveBenefitMrgnStocks boolean,
+  DeliveryProfile_CosiderAppMargn boolean,
+  DeliveryProfile_ConsiderFdrBalance boolean,
+  DeliveryProfile_PartialHoldback boolean,
+  DeliveryProfile_ConsolidateBalnAcrossSegments boolean,
+  DeliveryProfile_AspxMarkUp numeric(18,2),
+  DeliveryProfile_HoldBackMinAmount numeric(18,2),
+  DeliveryProfile_HldPettyAmount numeric(18,2),
+  DeliveryProfile_HldPettyRate numeric(18,2));
+create function InsertDeliveryProfileSettings(DeliveryProfile_Code text, DeliveryProfile_SegmentID int, DeliveryProfile_DateFrom timestamp, DeliveryProfile_OutgoingDeliveries int, DeliveryProfile_DesignatedBenAccount int, DeliveryProfile_HoldbackEntireDeliveries boolean, DeliveryProfile_MarkupOnDebitBalance numeric(18,2), DeliveryProfile_MaxHoldingPeriod int, DeliveryProfile_AcceptThirdParty boolean, DeliveryProfile_ConsiderPendingPurchases boolean, DeliveryProfile_ConsiderMarginStocks boolean, DeliveryProfile_CosiderHoldbackStocks boolean, DeliveryProfile_ConsiderDPStocks boolean, DeliveryProfile_AuctionDebitRule int, DeliveryProfile_MarkupForAuctionDebit numeric(18,2), DeliveryProfile_ShortDeliveryPenalty numeric(18,2), DeliveryProfile_NoPartialHoldback text, DeliveryProfile_DebitGrace numeric(18,2), DeliveryProfile_CreateUser int, DeliveryProfile_ID int, DeliveryProfile_ExcludeAutoHldbk boolean, DeliveryProfile_ConsiderCashmarginDep boolean, DeliveryProfile_DeductedUnclearReceipts boolean, DeliveryProfile_DeductedUnclearReceiptsmrgnDep boolean, DeliveryProfile_BenifitPendingPurchase boolean, DeliveryProfile_AddBackPendingSales boolean, DeliveryProfile_GiveBenefitMrgnStocks boolean, DeliveryProfile_CosiderAppMargn boolean, DeliveryProfile_ConsiderFdrBalance boolean, DeliveryProfile_PartialHoldback boolean, DeliveryProfile_ConsolidateBalnAcrossSegments boolean, DeliveryProfile_AspxMarkUp numeric(18,2), DeliveryProfile_HoldBackMinAmount numeric(18,2), DeliveryProfile_HldPettyAmount numeric(18,2), DeliveryProfile_HldPettyRate numeric(18,2)) returns integer language plpgsql as $$
+#variable_conflict use_variable
+declare id int := DeliveryProfile_ID; n int;
+begin
+  if id = 0 then
+    insert into Config_DeliveryProfile (DeliveryProfile_CreateUser, DeliveryProfile_CreateDateTime) values (DeliveryProfile_CreateUser, localtimestamp) returning Config_DeliveryProfile.DeliveryProfile_ID into id;
+  else
+    update Config_DeliveryProfile t set DeliveryProfile_ModifyUser = DeliveryProfile_CreateUser, DeliveryProfile_ModifyDateTime = localtimestamp where t.DeliveryProfile_ID = id;
+  end if;
+  update Config_DeliveryProfile t set DeliveryProfile_Code = DeliveryProfile_Code, DeliveryProfile_SegmentID = DeliveryProfile_SegmentID, DeliveryProfile_DateFrom = DeliveryProfile_DateFrom, DeliveryProfile_OutgoingDeliveries = DeliveryProfile_OutgoingDeliveries, DeliveryProfile_DesignatedBenAccount = DeliveryProfile_DesignatedBenAccount, DeliveryProfile_HoldbackEntireDeliveries = DeliveryProfile_HoldbackEntireDeliveries, DeliveryProfile_MarkupOnDebitBalance = DeliveryProfile_MarkupOnDebitBalance, DeliveryProfile_MaxHoldingPeriod = DeliveryProfile_MaxHoldingPeriod, DeliveryProfile_AcceptThirdParty = DeliveryProfile_AcceptThirdParty, DeliveryProfile_ConsiderPendingPurchases = DeliveryProfile_ConsiderPendingPurchases, DeliveryProfile_ConsiderMarginStocks = DeliveryProfile_ConsiderMarginStocks, DeliveryProfile_CosiderHoldbackStocks = DeliveryProfile_CosiderHoldbackStocks, DeliveryProfile_ConsiderDPStocks = DeliveryProfile_ConsiderDPStocks, DeliveryProfile_AuctionDebitRule = DeliveryProfile_AuctionDebitRule, DeliveryProfile_MarkupForAuctionDebit = DeliveryProfile_MarkupForAuctionDebit, DeliveryProfile_ShortDeliveryPenalty = DeliveryProfile_ShortDeliveryPenalty, DeliveryProfile_NoPartialHoldback = DeliveryProfile_NoPartialHoldback, DeliveryProfile_DebitGrace = DeliveryProfile_DebitGrace, DeliveryProfile_ExcludeAutoHldbk = DeliveryProfile_ExcludeAutoHldbk, DeliveryProfile_ConsiderCashmarginDep = DeliveryProfile_ConsiderCashmarginDep, DeliveryProfile_DeductedUnclearReceipts = DeliveryProfile_DeductedUnclearReceipts, DeliveryProfile_DeductedUnclearReceiptsmrgnDep = DeliveryProfile_DeductedUnclearReceiptsmrgnDep, DeliveryProfile_BenifitPendingPurchase = DeliveryProfile_BenifitPendingPurchase, DeliveryProfile_AddBackPendingSales = DeliveryProfile_AddBackPendingSales, DeliveryProfile_GiveBenefitMrgnStocks = DeliveryProfile_GiveBenefitMrgnStocks, DeliveryProfile_CosiderAppMargn = DeliveryProfile_CosiderAppMargn, DeliveryProfile_ConsiderFdrBalance = DeliveryProfile_ConsiderFdrBalance, DeliveryProfile_PartialHoldback = DeliveryProfile_PartialHoldback, DeliveryProfile_ConsolidateBalnAcrossSegments = DeliveryProfile_ConsolidateBalnAcrossSegments, DeliveryProfile_AspxMarkUp = DeliveryProfile_AspxMarkUp, DeliveryProfile_HoldBackMinAmount = DeliveryProfile_HoldBackMinAmount, DeliveryProfile_HldPettyAmount = DeliveryProfile_HldPettyAmount, DeliveryProfile_HldPettyRate = DeliveryProfile_HldPettyRate where t.DeliveryProfile_ID = id;
+  get diagnostics n = row_count;
+  return n;
+end $$;
+create table Config_FundProfile (FundProfile_ID serial primary key,
+  FundProfile_Code text,
+  FundProfile_SegmentID int,
+  FundProfile_DateFrom timestamp,
+  FundProfile_DateTo timestamp,
+  FundProfile_AllowThirdPartyReceipts boolean,
+  FundProfile_PayoutRule int,
+  FundProfile_PayoutMode int,
+  FundProfile_MinimumCreditBalance numeric(18,2),
+  FundProfile_MaximumDebitBalance numeric(18,2),
+  FundProfile_InterestChargeableAfter int,
+  FundProfile_RateOfInterest numeric(18,2),
+  FundProfile_ChequeDishonourPenalty numeric(18,2),
+  FundProfile_CreateUser int,
+  FundProfile_CreateDateTime timestamp,
+  FundProfile_ModifyUser int,
+  FundProfile_ModifyDateTime timestamp);
+create function InsertFundProfileSettings(FundProfile_Code text, FundProfile_SegmentID int, FundProfile_DateFrom timestamp, FundProfile_AllowThirdPartyReceipts boolean, FundProfile_PayoutRule int, FundProfile_PayoutMode int, FundProfile_MinimumCreditBalance numeric(18,2), FundProfile_MaximumDebitBalance numeric(18,2), FundProfile_InterestChargeableAfter int, FundProfile_RateOfInterest numeric(18,2), FundProfile_ChequeDishonourPenalty numeric(18,2), FundProfile_CreateUser int, FundProfile_ID int) returns integer language plpgsql as $$
+#variable_conflict use_variable
+declare id int := FundProfile_ID; n int;
+begin
+  if id = 0 then
+    insert into Config_FundProfile (FundProfile_CreateUser, FundProfile_CreateDateTime) values (FundProfile_CreateUser, localtimestamp) returning Config_FundProfile.FundProfile_ID into id;
+  else
+    update Config_FundProfile t set FundProfile_ModifyUser = FundProfile_CreateUser, FundProfile_ModifyDateTime = localtimestamp where t.FundProfile_ID = id;
+  end if;
+  update Config_FundProfile t set FundProfile_Code = FundProfile_Code, FundProfile_SegmentID = FundProfile_SegmentID, FundProfile_DateFrom = FundProfile_DateFrom, FundProfile_AllowThirdPartyReceipts = FundProfile_AllowThirdPartyReceipts, FundProfile_PayoutRule = FundProfile_PayoutRule, FundProfile_PayoutMode = FundProfile_PayoutMode, FundProfile_MinimumCreditBalance = FundProfile_MinimumCreditBalance, FundProfile_MaximumDebitBalance = FundProfile_MaximumDebitBalance, FundProfile_InterestChargeableAfter = FundProfile_InterestChargeableAfter, FundProfile_RateOfInterest = FundProfile_RateOfInterest, FundProfile_ChequeDishonourPenalty = FundProfile_ChequeDishonourPenalty where t.FundProfile_ID = id;
+  get diagnostics n = row_count;
+  return n;
+end $$;

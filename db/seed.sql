@@ -16,3 +16,10 @@ insert into Config_TranCharge (TranCharge_CompanyID, TranCharge_ExchangeSegmentI
   ('COM0000001', 1, 'BRKG', 0, null, null, null, 0.025, '2026-04-01', null, 'Y', 'B'),
   ('COM0000001', 1, 'STT', 1, 1, null, 'FUT', 0.1, '2026-04-01', null, 'N', 'S'),
   ('COM0000001', 2, 'BRKG', 0, null, null, null, 0.04, '2026-04-01', null, 'Y', 'B');
+
+insert into Master_TradingProfile values ('RSK01', 'Standard risk', '1'), ('RSK02', 'High risk', '1'),
+  ('DLV01', 'Standard delivery', '2'), ('FND01', 'Standard fund', '3');
+insert into master_dpaccounts values (1, 'Client Margin A/c', 'MRGIN', null), (2, 'Client Holdback A/c', 'HOLDBK', null),
+  (3, 'Pool A/c', 'POOL', null), (4, 'Own A/c', 'OWN', null);
+insert into tbl_master_company values ('COM0000002', 'Demo Commodities Ltd');
+insert into tbl_master_companyExchange values (3, 'COM0000002', 1, 'FO', 'TRADING MEMBER');
