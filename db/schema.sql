@@ -176,3 +176,40 @@ begin
   get diagnostics n = row_count;
   return n;
 end $$;
+
+-- DISMasterUpload: depository clients, their transactions, and the DIS slips issued to them.
+create table Master_NsdlClients (NsdlClients_BenAccountID text primary key, NsdlClients_BenFirstHolderName text);
+create table Trans_NsdlTransaction (NsdlTransaction_ID serial primary key, NsdlTransaction_BenAccountNumber text, NsdlTransaction_Date date);
+create table Trans_DISIssue (DISIssue_ID serial primary key, DISIssue_DPID int, DISIssue_BenAccountID text, DISIssue_SlipType text,
+  DISIssue_SlipNumber bigint, DISIssue_IssueDate date);
+
+-- The slips the DP issued in the range, narrowed by clients ("All" or a comma list of ids), slip type
+-- ("0" all) and slip numbers ("All" or from-to). Flag G: the list. Any other flag is the upload
+-- file's mode: table 0 its header line, table 1 one line a slip, table 2 its file name.
+create function Export_DISMasterUpload(DpID text, UserID text, CreateOrModifyFlag text, IssueDateFrom timestamp, IssueDateTo timestamp,
+  ClientID text, SlipType text, SlipNumberFrom text, SlipNumberTo text) returns setof refcursor language plpgsql as $$
+#variable_conflict use_column
+declare slips refcursor; header refcursor; names refcursor; total int;
+begin
+  create temp table dis_slips on commit drop as
+    select row_number() over (order by s.DISIssue_SlipNumber) as SrNo, c.NsdlClients_BenFirstHolderName as ClientName,
+           s.DISIssue_BenAccountID as BenAccountID, s.DISIssue_SlipType as SlipType, s.DISIssue_SlipNumber as SlipNumber, s.DISIssue_IssueDate as IssueDate
+      from Trans_DISIssue s left join Master_NsdlClients c on c.NsdlClients_BenAccountID = s.DISIssue_BenAccountID
+     where s.DISIssue_DPID = DpID::int and s.DISIssue_IssueDate between IssueDateFrom::date and IssueDateTo::date
+       and (ClientID = 'All' or s.DISIssue_BenAccountID = any (string_to_array(ClientID, ',')))
+       and (SlipType = '0' or s.DISIssue_SlipType = SlipType)
+       and (SlipNumberFrom = 'All' or s.DISIssue_SlipNumber between SlipNumberFrom::bigint and SlipNumberTo::bigint);
+  if CreateOrModifyFlag = 'G' then
+    open slips for select ClientName, BenAccountID, SlipType, SlipNumber, to_char(IssueDate, 'DD Mon YYYY') as IssueDate from dis_slips order by SrNo;
+    return next slips;
+    return;
+  end if;
+  select count(*) into total from dis_slips;
+  open header for select '01' || lpad(DpID, 8, '0') || CreateOrModifyFlag || to_char(localtimestamp, 'DDMMYYYY') || lpad(total::text, 6, '0') as line;
+  return next header;
+  open slips for select '02' || lpad(SrNo::text, 6, '0') || rpad(BenAccountID, 8) || SlipType || lpad(SlipNumber::text, 12, '0') || to_char(IssueDate, 'DDMMYYYY') as line
+    from dis_slips order by SrNo;
+  return next slips;
+  open names for select 'DISM' || lpad(DpID, 8, '0') || CreateOrModifyFlag || to_char(localtimestamp, 'DDMMYYYYHH24MISS') || '.txt' as filename;
+  return next names;
+end $$;

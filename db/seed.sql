@@ -23,3 +23,10 @@ insert into master_dpaccounts values (1, 'Client Margin A/c', 'MRGIN', null), (2
   (3, 'Pool A/c', 'POOL', null), (4, 'Own A/c', 'OWN', null);
 insert into tbl_master_company values ('COM0000002', 'Demo Commodities Ltd');
 insert into tbl_master_companyExchange values (3, 'COM0000002', 1, 'FO', 'TRADING MEMBER');
+
+insert into Master_NsdlClients values ('10001234', 'ANIL KUMAR'), ('10005678', 'BEENA SHAH'), ('10009012', 'CHARU MEHTA');
+insert into Trans_NsdlTransaction (NsdlTransaction_BenAccountNumber, NsdlTransaction_Date) values
+  ('10001234', current_date), ('10005678', current_date), ('10009012', current_date);
+insert into Trans_DISIssue (DISIssue_DPID, DISIssue_BenAccountID, DISIssue_SlipType, DISIssue_SlipNumber, DISIssue_IssueDate) values
+  (1, '10001234', '1', 5001, current_date), (1, '10001234', '2', 5002, current_date),
+  (1, '10005678', '1', 5003, current_date), (1, '10009012', '1', 5004, current_date);

@@ -61,6 +61,17 @@ public class WebForm
         return await Read(await http.PostAsync(path, new FormUrlEncodedContent(form)));
     }
 
+    // An ASP.NET client callback to the page, posted as WebForm_DoCallback posts it; the page stays as it was.
+    public async Task<string> Callback(string argument)
+    {
+        var form = Fields();
+        form["__CALLBACKID"] = "__Page";
+        form["__CALLBACKPARAM"] = argument;
+        return await (await http.PostAsync(path, new FormUrlEncodedContent(form))).Content.ReadAsStringAsync();
+    }
+
+    public Task<string> Text(string url) => http.GetStringAsync(url);
+
     public static object Scalar(string sql)
     {
         using var con = new NpgsqlConnection(Db);
