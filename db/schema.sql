@@ -213,3 +213,140 @@ begin
   open names for select 'DISM' || lpad(DpID, 8, '0') || CreateOrModifyFlag || to_char(localtimestamp, 'DDMMYYYYHH24MISS') || '.txt' as filename;
   return next names;
 end $$;
+
+-- GenerateQtrTransfers: bank accounts, clients, their ledger, payouts, stocks held in the broker's
+-- accounts, deliveries out of them, and the record of generated transfers.
+create table master_mainaccount (mainaccount_accountcode text primary key, mainaccount_Name text, mainaccount_bankacnumber text,
+  mainaccount_bankaccounttype text, mainaccount_bankcompany text, mainaccount_exchangesegment text, mainaccount_bankcashtype text);
+create table Master_Clients (Client_ID text primary key, Client_Name text, Client_Branch text, Client_BankName text, Client_BankAccount text, Client_DematAccount text);
+-- Client entries carry the client in Ledger_SubAccount; bank entries the bank in Ledger_MainAccount.
+create table Trans_AccountsLedger (Ledger_ID serial primary key, Ledger_Date date, Ledger_CompanyID text, Ledger_SegmentID int, Ledger_FinYear text,
+  Ledger_MainAccount text, Ledger_SubAccount text, Ledger_Debit numeric(18,2), Ledger_Credit numeric(18,2), Ledger_Narration text, Ledger_VoucherNumber text);
+create table Trans_CashBankVouchers (CashBank_ID serial primary key, CashBank_Date date, CashBank_CompanyID text, CashBank_FinYear text, CashBank_BankAccount text,
+  CashBank_ClientID text, CashBank_Amount numeric(18,2), CashBank_BRS text, CashBank_Mode text, CashBank_Purpose text, CashBank_CreateUser int);
+create table Trans_DPHoldings (Holding_DPAccountID int, Holding_ClientID text, Holding_ISIN text, Holding_ScripName text, Holding_Qty int);
+create table Trans_Deliveries (Delivery_ID serial primary key, Delivery_Date date, Delivery_CompanyID text, Delivery_SegmentID int, Delivery_FinYear text,
+  Delivery_ClientID text, Delivery_ISIN text, Delivery_Qty int, Delivery_FromAccount int, Delivery_ToAccount text, Delivery_CreateUser int);
+create table Trans_QtrTransfers (QtrTransfers_ID serial primary key, QtrTransfers_Date date, QtrTransfers_Type text, QtrTransfers_CompanyID text,
+  QtrTransfers_FinYear text, QtrTransfers_ClientID text, QtrTransfers_Amount numeric(18,2), QtrTransfers_ScripName text, QtrTransfers_ISIN text,
+  QtrTransfers_Qty int, QtrTransfers_FromAccount int, QtrTransfers_CreateUser int);
+
+-- The preview of a quarterly release from the bank's company. Once generated for that date and type
+-- it shows what was released, with GeneRate 1. Funds (F), clients with a credit balance on the date:
+-- 0 the bank's summary (no row when nothing is released), 1 one line a client, 2 the payout rows,
+-- 3 the export. The payout and delivery rows keep their names' case for the XML the page makes of them.
+-- Stocks (S), clients' holdings in margin, holdback and pool accounts: 0 one line a
+-- holding, 1 the delivery rows, 2 the export.
+create function Process_geneRateQtrTransfersFetch(fordate text, BankId text, Type text, Finyear text, MenuId text) returns setof refcursor language plpgsql as $$
+#variable_conflict use_column
+declare t0 refcursor; t1 refcursor; t2 refcursor; t3 refcursor; d date := fordate::date; company text; generated int;
+begin
+  select mainaccount_bankcompany into company from master_mainaccount where mainaccount_accountcode = BankId;
+  generated := (exists (select 1 from Trans_QtrTransfers where QtrTransfers_Date = d and QtrTransfers_Type = Type and QtrTransfers_CompanyID = company))::int;
+  create temp table qtr on commit drop as
+    select QtrTransfers_ClientID as ClientID, QtrTransfers_Amount as Amount, QtrTransfers_ScripName as ScripName, QtrTransfers_ISIN as ISIN,
+           QtrTransfers_Qty as Qty, QtrTransfers_FromAccount as FromAccount
+      from Trans_QtrTransfers where QtrTransfers_Date = d and QtrTransfers_Type = Type and QtrTransfers_CompanyID = company;
+  if generated = 0 and Type = 'F' then
+    insert into qtr (ClientID, Amount)
+      select Ledger_SubAccount, sum(Ledger_Credit - Ledger_Debit) from Trans_AccountsLedger
+       where Ledger_CompanyID = company and Ledger_FinYear = Finyear and Ledger_SubAccount is not null and Ledger_Date <= d
+       group by Ledger_SubAccount having sum(Ledger_Credit - Ledger_Debit) > 0;
+  elsif generated = 0 then
+    insert into qtr (ClientID, ScripName, ISIN, Qty, FromAccount)
+      select Holding_ClientID, Holding_ScripName, Holding_ISIN, Holding_Qty, Holding_DPAccountID
+        from Trans_DPHoldings join master_dpaccounts on DPAccounts_ID = Holding_DPAccountID
+       where Holding_Qty > 0 and DPAccounts_AccountType in ('MRGIN', 'HOLDBK', 'POOL');
+  end if;
+  create temp table preview on commit drop as
+    select q.*, Client_Name as ClientName, Client_Branch as BranchName, Client_BankName || ' - ' || Client_BankAccount as CustomerBankname,
+           Client_DematAccount as ToAc, DPAccounts_ShortName as FromAc
+      from qtr q join Master_Clients on Client_ID = ClientID left join master_dpaccounts on DPAccounts_ID = FromAccount order by ClientName, ISIN;
+  if Type = 'F' then
+    open t0 for select generated as GeneRate, mainaccount_Name || ' [' || mainaccount_bankacnumber || ']' as PotingBankName,
+        (select coalesce(sum(Ledger_Debit - Ledger_Credit), 0) from Trans_AccountsLedger where Ledger_MainAccount = BankId and Ledger_Date <= d) as BankFund,
+        (select sum(Amount) from preview) as ReleaseFund, fordate as TransFerDate
+      from master_mainaccount where mainaccount_accountcode = BankId and exists (select 1 from preview);
+    open t1 for select ClientName, BranchName, CustomerBankname, Amount from preview;
+    open t2 for select ClientID as "ClientID", Amount as "Amount", fordate as "Date" from preview;
+    open t3 for select ClientName as "Client Name", BranchName as "Branch", CustomerBankname as "Bank Details", Amount from preview;
+    return next t0; return next t1; return next t2; return next t3;
+  else
+    open t0 for select generated as GeneRate, fordate as TransFerDate, ClientName, BranchName, ScripName as Scripname, ISIN, Qty, FromAc, ToAc from preview;
+    open t1 for select ClientID as "ClientID", ScripName as "ScripName", ISIN as "ISIN", Qty as "Qty", FromAccount as "FromAccount", ToAc as "ToAccount" from preview;
+    open t2 for select ClientName as "Client Name", BranchName as "Branch", ScripName as "Scrip", ISIN, Qty, FromAc as "From A/c", ToAc as "To A/c" from preview;
+    return next t0; return next t1; return next t2;
+  end if;
+end $$;
+
+-- One payout a row of <rows><row><ClientID/><Amount/></row></rows>: a cash-bank voucher, the client's
+-- ledger debited and the bank credited. Returns the vouchers written.
+create function xmlCashBankInsertPayout(cashBankData text, createuser text, finyear text, compID text, CashBankName text, TDate text,
+  BRS text, Mode text, Purpose text) returns integer language plpgsql as $$
+declare n int;
+begin
+  with v as (
+    insert into Trans_CashBankVouchers (CashBank_Date, CashBank_CompanyID, CashBank_FinYear, CashBank_BankAccount, CashBank_ClientID, CashBank_Amount,
+      CashBank_BRS, CashBank_Mode, CashBank_Purpose, CashBank_CreateUser)
+    select TDate::date, compID, finyear, CashBankName, x.ClientID, x.Amount, BRS, Mode, Purpose, createuser::int
+      from xmltable('/rows/row' passing cast(cashBankData as xml) columns ClientID text path 'ClientID', Amount numeric(18,2) path 'Amount') x
+    returning *)
+  insert into Trans_AccountsLedger (Ledger_Date, Ledger_CompanyID, Ledger_SegmentID, Ledger_FinYear, Ledger_MainAccount, Ledger_SubAccount,
+    Ledger_Debit, Ledger_Credit, Ledger_Narration, Ledger_VoucherNumber)
+  select CashBank_Date, CashBank_CompanyID, nullif(mainaccount_exchangesegment, '0')::int, CashBank_FinYear, a, s, dr, cr, CashBank_Purpose, 'PAY' || CashBank_ID
+    from v join master_mainaccount on mainaccount_accountcode = CashBank_BankAccount,
+         lateral (values ('CLIENTS', CashBank_ClientID, CashBank_Amount, 0), (CashBank_BankAccount, null, 0, CashBank_Amount)) e(a, s, dr, cr);
+  get diagnostics n = row_count;
+  return n / 2;
+end $$;
+
+-- Moves each row of <rows><row><ClientID/><ISIN/><Qty/><FromAccount/><ToAccount/></row></rows> out of
+-- the broker's account to the client's own account. Returns the deliveries written.
+create function DeliveryProcessingMarginHoldBack(clientPayoutData text, Finyear text, compID text, segmentid text, TransferDate text, CreateUser text)
+  returns integer language plpgsql as $$
+declare n int;
+begin
+  create temp table moved on commit drop as select * from xmltable('/rows/row' passing cast(clientPayoutData as xml) columns
+    ClientID text path 'ClientID', ISIN text path 'ISIN', Qty int path 'Qty', FromAccount int path 'FromAccount', ToAccount text path 'ToAccount') x;
+  insert into Trans_Deliveries (Delivery_Date, Delivery_CompanyID, Delivery_SegmentID, Delivery_FinYear, Delivery_ClientID, Delivery_ISIN, Delivery_Qty,
+    Delivery_FromAccount, Delivery_ToAccount, Delivery_CreateUser)
+  select TransferDate::date, compID, segmentid::int, Finyear, ClientID, ISIN, Qty, FromAccount, ToAccount, CreateUser::int from moved;
+  get diagnostics n = row_count;
+  update Trans_DPHoldings set Holding_Qty = Holding_Qty - m.Qty from moved m
+   where Holding_ClientID = m.ClientID and Holding_ISIN = m.ISIN and Holding_DPAccountID = m.FromAccount;
+  return n;
+end $$;
+
+-- Records a generated release (the rows the page posted) so that it is not generated twice.
+create function Process_GeneRateQtrTransfers(ALLData text, Fordate text, Finyear text, CompanyId text, Type text, CreateUser text)
+  returns integer language plpgsql as $$
+declare n int;
+begin
+  insert into Trans_QtrTransfers (QtrTransfers_Date, QtrTransfers_Type, QtrTransfers_CompanyID, QtrTransfers_FinYear, QtrTransfers_ClientID,
+    QtrTransfers_Amount, QtrTransfers_ScripName, QtrTransfers_ISIN, QtrTransfers_Qty, QtrTransfers_FromAccount, QtrTransfers_CreateUser)
+  select Fordate::date, Type, CompanyId, Finyear, x.*, CreateUser::int from xmltable('/rows/row' passing cast(ALLData as xml) columns
+    ClientID text path 'ClientID', Amount numeric(18,2) path 'Amount', ScripName text path 'ScripName', ISIN text path 'ISIN',
+    Qty int path 'Qty', FromAccount int path 'FromAccount') x;
+  get diagnostics n = row_count;
+  return n;
+end $$;
+
+-- Year end: each client's balance in a segment other than its lowest is moved, by a journal, into the
+-- lowest segment. Returns the entries written.
+create function Process_InterAcTransFerYearEnd(Fordate text, Finyear text, CompanyId text, CreateUser text) returns integer language plpgsql as $$
+declare n int;
+begin
+  insert into Trans_AccountsLedger (Ledger_Date, Ledger_CompanyID, Ledger_SegmentID, Ledger_FinYear, Ledger_MainAccount, Ledger_SubAccount,
+    Ledger_Debit, Ledger_Credit, Ledger_Narration)
+  with b as (
+    select Ledger_SubAccount as client, Ledger_SegmentID as seg, sum(Ledger_Credit - Ledger_Debit) as bal,
+           min(Ledger_SegmentID) over (partition by Ledger_SubAccount) as lowest
+      from Trans_AccountsLedger
+     where Ledger_CompanyID = CompanyId and Ledger_FinYear = Finyear and Ledger_SubAccount is not null and Ledger_SegmentID is not null and Ledger_Date <= Fordate::date
+     group by Ledger_SubAccount, Ledger_SegmentID)
+  select Fordate::date, CompanyId, s, Finyear, 'CLIENTS', client, dr, cr, 'Inter account transfer, year end'
+    from b, lateral (values (seg, greatest(bal, 0), greatest(-bal, 0)), (lowest, greatest(-bal, 0), greatest(bal, 0))) e(s, dr, cr)
+   where seg <> lowest and bal <> 0;
+  get diagnostics n = row_count;
+  return n;
+end $$;

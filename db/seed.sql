@@ -30,3 +30,17 @@ insert into Trans_NsdlTransaction (NsdlTransaction_BenAccountNumber, NsdlTransac
 insert into Trans_DISIssue (DISIssue_DPID, DISIssue_BenAccountID, DISIssue_SlipType, DISIssue_SlipNumber, DISIssue_IssueDate) values
   (1, '10001234', '1', 5001, current_date), (1, '10001234', '2', 5002, current_date),
   (1, '10005678', '1', 5003, current_date), (1, '10009012', '1', 5004, current_date);
+
+insert into master_mainaccount values ('BANK001', 'HDFC Bank Client A/c', '50200012345', 'Client', 'COM0000001', '1', 'bank'),
+  ('BANK002', 'ICICI Bank Client A/c', '000105012345', 'Client', 'COM0000001', '0', 'bank'),
+  ('BANK003', 'HDFC Bank Own A/c', '50200099999', 'Own', 'COM0000001', '1', 'bank'),
+  ('BANK004', 'SBI Client A/c', '30012345678', 'Client', 'COM0000001', '2', 'bank');
+insert into Master_Clients values ('CL001', 'ANIL KUMAR', 'Kolkata', 'SBI', '1100223344', 'IN30012310001234'),
+  ('CL002', 'BEENA SHAH', 'Mumbai', 'HDFC', '50100099887', 'IN30012310005678'), ('CL003', 'CHARU MEHTA', 'Delhi', 'Axis', '9120003344', 'IN30012310009012');
+insert into Trans_AccountsLedger (Ledger_Date, Ledger_CompanyID, Ledger_SegmentID, Ledger_FinYear, Ledger_MainAccount, Ledger_SubAccount, Ledger_Debit, Ledger_Credit, Ledger_Narration) values
+  ('2026-10-01', 'COM0000001', 1, '2026-2027', 'CLIENTS', 'CL001', 0, 15000, 'Sale proceeds'),
+  ('2026-10-01', 'COM0000001', 2, '2026-2027', 'CLIENTS', 'CL001', 0, 5000, 'Sale proceeds'),
+  ('2026-10-01', 'COM0000001', 1, '2026-2027', 'CLIENTS', 'CL002', 3000, 8000, 'Trades'),
+  ('2026-10-01', 'COM0000001', 1, '2026-2027', 'CLIENTS', 'CL003', 2500, 0, 'Purchase'),
+  ('2026-10-01', 'COM0000001', 1, '2026-2027', 'BANK001', null, 100000, 0, 'Funds received');
+insert into Trans_DPHoldings values (1, 'CL001', 'INE002A01018', 'RELIANCE', 50), (2, 'CL002', 'INE467B01029', 'TCS', 10), (4, 'CL003', 'INE009A01021', 'INFOSYS', 5);
