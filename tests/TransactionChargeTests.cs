@@ -68,7 +68,7 @@ public class TransactionChargeTests
             await page.Get(Page);
             await page.Post("cmbExport", "", ("cmbExport", value));
             Assert.Equal(type, page.Response.Content.Headers.ContentType.MediaType);
-            string text = System.Text.Encoding.Latin1.GetString(page.Body);
+            string text = value == "1" ? UglyToad.PdfPig.PdfDocument.Open(page.Body).GetPage(1).Text : System.Text.Encoding.Latin1.GetString(page.Body);
             if (value == "2")
             {
                 var sheet = new HSSFWorkbook(new MemoryStream(page.Body)).GetSheetAt(0);
@@ -76,7 +76,6 @@ public class TransactionChargeTests
                 Assert.Equal("Securities Transaction Tax", sheet.GetRow(3).GetCell(2).StringCellValue);
             }
             else Assert.Contains("Securities Transaction Tax", text);
-            if (value == "1") Assert.StartsWith("%PDF-1.4", text);
         }
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for the DevExpress grid exporter, which can't be had here: it sends the grid's columns and
-// rows, as filtered and sorted, as a download. XLS through NPOI; CSV, RTF and a plain PDF written here.
+// rows, as filtered and sorted, as a download. XLS through NPOI, PDF through PdfPig; CSV and RTF written here.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -10,6 +10,10 @@ using System.Text;
 using System.Web;
 using System.Web.UI;
 using NPOI.HSSF.UserModel;
+using UglyToad.PdfPig.Content;
+using UglyToad.PdfPig.Core;
+using UglyToad.PdfPig.Fonts.Standard14Fonts;
+using UglyToad.PdfPig.Writer;
 
 namespace DevExpress.Web.ASPxGridView.Export
 {
@@ -81,37 +85,20 @@ namespace DevExpress.Web.ASPxGridView.Export
             Send(Encoding.ASCII.GetBytes(rtf.Append("}").ToString()), "application/rtf", ".rtf");
         }
 
-        // A plain PDF: landscape A4 pages of Courier text, one line a row, the columns separated by " | ".
+        // Landscape A4 pages through PdfPig: one line a row in Courier, the columns separated by " | ".
         public void WritePdfToResponse()
         {
             List<object[]> values;
             var lines = Table(out values).Select(l => string.Join(" | ", l)).ToList();
-            var objects = new List<string> { "<< /Type /Catalog /Pages 2 0 R >>", null, "<< /Type /Font /Subtype /Type1 /BaseFont /Courier /Encoding /WinAnsiEncoding >>" };
-            var kids = new List<string>();
+            var builder = new PdfDocumentBuilder();
+            var font = builder.AddStandard14Font(Standard14Font.Courier);
             for (int at = 0; at == 0 || at < lines.Count; at += 60)
             {
-                var text = new StringBuilder("BT /F1 6 Tf 20 570 Td 9 TL\n");
-                foreach (var line in lines.Skip(at).Take(60))
-                    text.Append("(" + line.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ") '\n");
-                text.Append("ET");
-                objects.Add("<< /Length " + Encoding.GetEncoding(1252).GetByteCount(text.ToString()) + " >>\nstream\n" + text + "\nendstream");
-                objects.Add("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 842 595] /Resources << /Font << /F1 3 0 R >> >> /Contents " + (objects.Count) + " 0 R >>");
-                kids.Add(objects.Count + " 0 R");
+                var page = builder.AddPage(PageSize.A4, false);
+                for (int i = 0; at + i < lines.Count && i < 60; i++)
+                    page.AddText(lines[at + i], 6, new PdfPoint(20, 570 - 9 * i), font);
             }
-            objects[1] = "<< /Type /Pages /Kids [" + string.Join(" ", kids) + "] /Count " + kids.Count + " >>";
-            var pdf = new StringBuilder("%PDF-1.4\n");
-            var offsets = new List<int>();
-            var encoding = Encoding.GetEncoding(1252);
-            for (int i = 0; i < objects.Count; i++)
-            {
-                offsets.Add(encoding.GetByteCount(pdf.ToString()));
-                pdf.Append((i + 1) + " 0 obj\n" + objects[i] + "\nendobj\n");
-            }
-            int xref = encoding.GetByteCount(pdf.ToString());
-            pdf.Append("xref\n0 " + (objects.Count + 1) + "\n0000000000 65535 f \n");
-            foreach (int offset in offsets) pdf.Append(offset.ToString("D10") + " 00000 n \n");
-            pdf.Append("trailer\n<< /Size " + (objects.Count + 1) + " /Root 1 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
-            Send(encoding.GetBytes(pdf.ToString()), "application/pdf", ".pdf");
+            Send(builder.Build(), "application/pdf", ".pdf");
         }
     }
 }
