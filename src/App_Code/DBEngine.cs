@@ -86,7 +86,8 @@ public class DBEngine
     public void Call_CheckPageaccessebility(string url)
     {
         SqlCommand cmd = new SqlCommand("select mnu_id from tbl_trans_menu where mnu_menuLink like @link and mnu_segmentid=@segment");
-        cmd.Parameters.AddWithValue("@link", "%" + new Uri(url).Segments[new Uri(url).Segments.Length - 1] + "%");
+        string[] segments = new Uri(url).Segments;
+        cmd.Parameters.AddWithValue("@link", "%" + segments[segments.Length - 1] + "%");
         cmd.Parameters.AddWithValue("@segment", HttpContext.Current.Session["userlastsegment"].ToString());
         if (Fill(cmd).Rows.Count == 0)
         {

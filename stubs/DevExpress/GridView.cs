@@ -91,6 +91,7 @@ namespace DevExpress.Web.ASPxGridView
     {
         readonly List<GridViewColumn> columns = new List<GridViewColumn>();
         DataView bound;
+        DataView rendered;
 
         [PersistenceMode(PersistenceMode.InnerProperty)]
         public List<GridViewColumn> Columns { get { return columns; } }
@@ -133,7 +134,7 @@ namespace DevExpress.Web.ASPxGridView
 
         public object GetRowValues(int visibleIndex, string fieldName)
         {
-            return VisibleRows()[visibleIndex][fieldName];
+            return (rendered ?? VisibleRows())[visibleIndex][fieldName];
         }
 
         public void RaisePostBackEvent(string eventArgument)
@@ -198,7 +199,7 @@ namespace DevExpress.Web.ASPxGridView
                 }
                 writer.RenderEndTag();
             }
-            var rows = VisibleRows();
+            var rows = rendered = VisibleRows();
             for (int i = 0; i < rows.Count; i++)
             {
                 writer.RenderBeginTag(HtmlTextWriterTag.Tr);
