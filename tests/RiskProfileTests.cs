@@ -8,20 +8,24 @@ public class RiskProfileTests
 
     static int MaxId(string table, string id) => Convert.ToInt32(WebForm.Scalar($"select coalesce(max({id}), 0) from {table}"));
 
+    static Task<string> ChooseType(WebForm page, string type) => page.AsyncPost("UpdatePanel1|ddlProfileType", "ddlProfileType", ("ddlProfileType", type));
+
+    static Task<string> ChooseOutgoing(WebForm page, string outgoing) => page.AsyncPost("UpdatePanel2|btnDesigneted", "", ("ddlOutgoing", outgoing), ("btnDesigneted", "Designated accounts"));
+
     [Fact]
     public async Task AddsARiskProfileWithTheEnteredValues()
     {
         var page = new WebForm();
         await page.Get(Page);
-        string html = await page.Post("ddlProfileType", "", ("ddlProfileType", "3"));
-        Assert.Contains("FND01", html);
-        Assert.DoesNotContain("RSK01", html);
-        html = await page.Post("ddlProfileType", "", ("ddlProfileType", "1"));
-        Assert.Matches("<!\\[CDATA\\[\\s*VisibleProperty\\(\\)", html);
-        html = await page.Post("ddlCompany", "", ("ddlCompany", "COM0000002"));
-        Assert.Contains("NSE-FO", html);
-        Assert.DoesNotContain("BSE-CM", html);
-        html = await page.Post("ddlCompany", "", ("ddlCompany", "COM0000001"));
+        string delta = await ChooseType(page, "3");
+        Assert.Contains("FND01", delta);
+        Assert.DoesNotContain("RSK01", delta);
+        delta = await ChooseType(page, "1");
+        Assert.Contains("|scriptStartupBlock|ScriptContentNoTags|VisibleProperty()|", delta);
+        delta = await page.AsyncPost("UpdatePanel1|ddlCompany", "ddlCompany", ("ddlCompany", "COM0000002"));
+        Assert.Contains("NSE-FO", delta);
+        Assert.DoesNotContain("BSE-CM", delta);
+        await page.AsyncPost("UpdatePanel1|ddlCompany", "ddlCompany", ("ddlCompany", "COM0000001"));
 
         int before = MaxId("Config_RiskProfile", "RiskProfile_ID");
         var values = new List<(string, string)> { ("hd1", "1"), ("btnSave", "Save"), ("ddlProfileCode", "RSK02"), ("ddlSegment", "2"), ("FromDate", "2026-04-01"),
@@ -30,7 +34,7 @@ public class RiskProfileTests
             "txtminCashDepost", "txtMinCashComponent", "txtMinBalanceUpload", "txtMarginMarkup", "txtMarginRate", "txtMarginShortage", "txtMarginShortagePenalty", "txtLimitViolation", "txtInterestMargnShortg",
             "txtDefltMinUpload", "txtTopUpuploadAmount", "txtTopupUploadCriterion", "txtMaxCollVal", "txtMaxUploadVal", "txtRunnDebitAmunt", "txtRunningDay"];
         for (int i = 0; i < decimals.Length; i++) values.Add((decimals[i], (i + 1) + ".5"));
-        html = await page.Post("", "", values.ToArray());
+        string html = await page.Post("", "", values.ToArray());
         Assert.Contains("parent.editwin.close();", html);
         Assert.Equal(before + 1, MaxId("Config_RiskProfile", "RiskProfile_ID"));
         Assert.Equal("RSK02|2|2026-04-01 00:00:00|" + string.Join("|", Enumerable.Range(1, 5).Select(i => i + ".50")) + "|t|3|" + string.Join("|", Enumerable.Range(6, 5).Select(i => i + ".50"))
@@ -48,11 +52,10 @@ public class RiskProfileTests
     {
         var page = new WebForm();
         await page.Get(Page);
-        string html = await page.Post("ddlProfileType", "", ("ddlProfileType", "2"));
-        Assert.Contains("DLV01", html);
-        html = await page.Post("", "", ("ddlOutgoing", "3"), ("btnDesigneted", "Designated accounts"));
-        Assert.Contains("Client Margin A/c", html);
-        Assert.DoesNotContain("Client Holdback A/c", html);
+        Assert.Contains("DLV01", await ChooseType(page, "2"));
+        string delta = await ChooseOutgoing(page, "3");
+        Assert.Contains("Client Margin A/c", delta);
+        Assert.DoesNotContain("Client Holdback A/c", delta);
 
         await page.Post("", "", Delivery("3", "1"));
         Assert.Equal("DLV01|1|2026-05-01 00:00:00|3|1|t|2.50|2|20.00|1.25|1|500.00|f|t|f|3.00|1000.00|50.00|0.50|1", Row("Config_DeliveryProfile", $"DeliveryProfile_ID = {MaxId("Config_DeliveryProfile", "DeliveryProfile_ID")}",
@@ -64,16 +67,24 @@ public class RiskProfileTests
     {
         var page = new WebForm();
         await page.Get(Page);
-        await page.Post("ddlProfileType", "", ("ddlProfileType", "2"));
-        string html = await page.Post("", "", ("ddlOutgoing", "4"), ("btnDesigneted", "Designated accounts"));
-        Assert.Contains("Client Holdback A/c", html);
-        Assert.DoesNotContain("Client Margin A/c", html);
+        await ChooseType(page, "2");
+        string delta = await ChooseOutgoing(page, "4");
+        Assert.Contains("Client Holdback A/c", delta);
+        Assert.DoesNotContain("Client Margin A/c", delta);
         await page.Post("", "", Delivery("4", "2"));
-        Assert.Equal("4|2", Row("Config_DeliveryProfile", $"DeliveryProfile_ID = {MaxId("Config_DeliveryProfile", "DeliveryProfile_ID")}", "DeliveryProfile_OutgoingDeliveries, DeliveryProfile_DesignatedBenAccount"));
+        int id = MaxId("Config_DeliveryProfile", "DeliveryProfile_ID");
+        Assert.Equal("4|2", Row("Config_DeliveryProfile", $"DeliveryProfile_ID = {id}", "DeliveryProfile_OutgoingDeliveries, DeliveryProfile_DesignatedBenAccount"));
+
+        // Editing it to margin deliveries: the stored holdback account is not in the new list, which shows with none chosen.
+        await page.Get($"{Page}?id={id},2");
+        delta = await ChooseOutgoing(page, "3");
+        Assert.Matches("<select name=\"ddlDesignatedAccount\" id=\"ddlDesignatedAccount\">\\s*<option value=\"1\">Client Margin A/c</option>\\s*</select>", delta);
+        await page.Post("", "", ("hd1", "2"), ("btnSave", "Save"), ("ddlOutgoing", "3"));
+        Assert.Equal("3|1", Row("Config_DeliveryProfile", $"DeliveryProfile_ID = {id}", "DeliveryProfile_OutgoingDeliveries, DeliveryProfile_DesignatedBenAccount"));
 
         await page.Get(Page);
-        await page.Post("ddlProfileType", "", ("ddlProfileType", "2"));
-        await page.Post("", "", ("ddlOutgoing", "5"), ("btnDesigneted", "Designated accounts"));
+        await ChooseType(page, "2");
+        await ChooseOutgoing(page, "5");
         await page.Post("", "", Delivery("5", "3"));
         Assert.Equal("5|0", Row("Config_DeliveryProfile", $"DeliveryProfile_ID = {MaxId("Config_DeliveryProfile", "DeliveryProfile_ID")}", "DeliveryProfile_OutgoingDeliveries, DeliveryProfile_DesignatedBenAccount"));
     }
@@ -87,7 +98,7 @@ public class RiskProfileTests
     {
         var page = new WebForm();
         await page.Get(Page);
-        await page.Post("ddlProfileType", "", ("ddlProfileType", "3"));
+        await ChooseType(page, "3");
         await page.Post("", "", Fund("1000"));
         Assert.Equal("FND01|1|2026-06-01 00:00:00|t|2|2|1000.00|25000.00|7|18.00|350.00", Row("Config_FundProfile", $"FundProfile_ID = {MaxId("Config_FundProfile", "FundProfile_ID")}",
             "FundProfile_Code, FundProfile_SegmentID, FundProfile_DateFrom, FundProfile_AllowThirdPartyReceipts, FundProfile_PayoutRule, FundProfile_PayoutMode, FundProfile_MinimumCreditBalance, FundProfile_MaximumDebitBalance, FundProfile_InterestChargeableAfter, FundProfile_RateOfInterest, FundProfile_ChequeDishonourPenalty"));
@@ -101,7 +112,7 @@ public class RiskProfileTests
     {
         var page = new WebForm();
         await page.Get(Page);
-        await page.Post("ddlProfileType", "", ("ddlProfileType", type));
+        await ChooseType(page, type);
         await page.Post("", "", type == "3" ? Fund("1000") : type == "2" ? Delivery("3", "1") : [("hd1", "1"), ("btnSave", "Save"), ("ddlProfileCode", "RSK01"), ("ddlSegment", "1"), (box, "12")]);
         int id = MaxId(table, prefix + "_ID");
         string stored = Row(table, $"{prefix}_ID = {id}", $"{prefix}_{column}");

@@ -51,14 +51,36 @@ public class WebForm
         return form;
     }
 
-    public async Task<string> Post(string target, string argument = "", params (string Name, string Value)[] values)
+    public async Task<string> Post(string target, string argument = "", params (string Name, string Value)[] values) =>
+        await Read(await http.SendAsync(Request(target, argument, values)));
+
+    HttpRequestMessage Request(string target, string argument, (string Name, string Value)[] values, params (string Name, string Value)[] more)
     {
         var form = Fields();
         form["__EVENTTARGET"] = target;
         form["__EVENTARGUMENT"] = argument;
-        foreach (var (name, value) in values)
+        foreach (var (name, value) in values.Concat(more))
             if (value == null) form.Remove(name); else form[name] = value;
-        return await Read(await http.PostAsync(path, new FormUrlEncodedContent(form)));
+        return new HttpRequestMessage(HttpMethod.Post, path) { Content = new FormUrlEncodedContent(form) };
+    }
+
+    // An UpdatePanel's asynchronous postback as the ScriptManager's client script posts it (trigger
+    // "panel|control"); the panels and hidden fields of the reply go into the page as that script puts
+    // them, and the reply itself is returned.
+    public async Task<string> AsyncPost(string trigger, string target, params (string Name, string Value)[] values)
+    {
+        var request = Request(target, "", values, ("ScriptManager1", trigger), ("__ASYNCPOST", "true"));
+        request.Headers.Add("X-MicrosoftAjax", "Delta=true");
+        string delta = await (await http.SendAsync(request)).Content.ReadAsStringAsync();
+        for (int i = 0; i < delta.Length;)
+        {
+            string[] part = delta.Substring(i).Split('|', 4);
+            string content = part[3].Substring(0, int.Parse(part[0]));
+            i += part[0].Length + part[1].Length + part[2].Length + content.Length + 4;
+            if (part[1] == "updatePanel") Html = Regex.Replace(Html, $"(?<=<div id=\"{part[2]}\">).*?(?=</div>)", _ => content, RegexOptions.Singleline);
+            if (part[1] == "hiddenField") Html = Regex.Replace(Html, $"(?<=<input [^>]*name=\"{part[2]}\"[^>]*value=\")[^\"]*", _ => WebUtility.HtmlEncode(content));
+        }
+        return delta;
     }
 
     // An ASP.NET client callback to the page, posted as WebForm_DoCallback posts it; the page stays as it was.

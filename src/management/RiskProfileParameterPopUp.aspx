@@ -38,6 +38,7 @@
     <form id="form1" runat="server">
         <asp:ScriptManager ID="ScriptManager1" runat="server" />
         <asp:HiddenField ID="hd1" runat="server" />
+        <asp:UpdatePanel ID="UpdatePanel1" runat="server"><ContentTemplate>
         <table>
             <tr><td>Profile type</td><td><asp:DropDownList ID="ddlProfileType" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddlProfileType_SelectedIndexChanged"><asp:ListItem Value="1">Risk</asp:ListItem><asp:ListItem Value="2">Delivery</asp:ListItem><asp:ListItem Value="3">Fund</asp:ListItem></asp:DropDownList></td></tr>
             <tr><td>Profile code</td><td><asp:DropDownList ID="ddlProfileCode" runat="server" /></td></tr>
@@ -45,6 +46,7 @@
             <tr><td>Segment</td><td><asp:DropDownList ID="ddlSegment" runat="server" /></td></tr>
             <tr><td>From date</td><td><dxe:ASPxDateEdit ID="FromDate" runat="server" /></td></tr>
         </table>
+        </ContentTemplate></asp:UpdatePanel>
         <table id="tblRisk" style="display:none">
             <tr><td>Pending sales haircut (%)</td><td><asp:TextBox ID="txtPHairCut" runat="server" Text="0" /></td></tr>
             <tr><td>Pending purchases markup (%)</td><td><asp:TextBox ID="txtPPurchase" runat="server" Text="0" /></td></tr>
@@ -81,7 +83,8 @@
         </table>
         <table id="tblDelivery" style="display:none">
             <tr><td>Outgoing deliveries</td><td><asp:DropDownList ID="ddlOutgoing" runat="server"><asp:ListItem Value="1">Client's own account</asp:ListItem><asp:ListItem Value="2">Client's account after payment</asp:ListItem><asp:ListItem Value="3">Margin account</asp:ListItem><asp:ListItem Value="4">Holdback account</asp:ListItem><asp:ListItem Value="5">Pool account</asp:ListItem></asp:DropDownList></td></tr>
-            <tr id="trDesignated"><td>Designated account</td><td><asp:DropDownList ID="ddlDesignatedAccount" runat="server" /></td></tr>
+            <tr id="trDesignated"><td>Designated account</td><td><asp:UpdatePanel ID="UpdatePanel2" runat="server"><ContentTemplate><asp:DropDownList ID="ddlDesignatedAccount" runat="server" />
+                <asp:Button ID="btnDesigneted" runat="server" Text="Designated accounts" OnClick="btnDesigneted_Click" style="display:none" /></ContentTemplate></asp:UpdatePanel></td></tr>
             <tr><td>Hold back entire deliveries</td><td><asp:CheckBox ID="chkHoldBackentire" runat="server" /></td></tr>
             <tr><td>Markup on debit balance (%)</td><td><asp:TextBox ID="txtMarkUpDebitBalance" runat="server" Text="0" /></td></tr>
             <tr><td>Auction debit rule</td><td><asp:DropDownList ID="ddlAucDebitRule" runat="server"><asp:ListItem Value="1">Auction rate</asp:ListItem><asp:ListItem Value="2">Closing rate + markup</asp:ListItem></asp:DropDownList></td></tr>
@@ -117,7 +120,6 @@
             <tr><td>Cheque dishonour penalty</td><td><asp:TextBox ID="txtChequeDishonourPenalty" runat="server" Text="0" /></td></tr>
         </table>
         <asp:Button ID="btnSave" runat="server" Text="Save" OnClick="btnSave_Click" />
-        <asp:Button ID="btnDesigneted" runat="server" Text="Designated accounts" OnClick="btnDesigneted_Click" style="display:none" />
     </form>
 </body>
 </html>

@@ -125,7 +125,7 @@ public partial class management_RiskProfileParameterPopUp : System.Web.UI.Page
             dtedit = odbEngine.GetDataTable("Config_DeliveryProfile", "DeliveryProfile_DesignatedBenAccount", "DeliveryProfile_ID=" + Convert.ToInt32(Edit_ID));
             if (dtedit != null && dtedit.Rows.Count > 0)
             {
-                if (Convert.ToInt32(dtedit.Rows[0][0].ToString().Trim()) != 0)
+                if (Convert.ToInt32(dtedit.Rows[0][0].ToString().Trim()) != 0 && ddlDesignatedAccount.Items.FindByValue(dtedit.Rows[0][0].ToString()) != null)
                 {
                     ddlDesignatedAccount.Items.FindByValue(dtedit.Rows[0][0].ToString()).Selected = true;
                 }
