@@ -198,9 +198,9 @@ begin
      where s.DISIssue_DPID = DpID::int and s.DISIssue_IssueDate between IssueDateFrom::date and IssueDateTo::date
        and (ClientID = 'All' or s.DISIssue_BenAccountID = any (string_to_array(ClientID, ',')))
        and (SlipType = '0' or s.DISIssue_SlipType = SlipType)
-       and (SlipNumberFrom = 'All' or s.DISIssue_SlipNumber between SlipNumberFrom::bigint and SlipNumberTo::bigint);
+       and (SlipNumberFrom = 'All' or s.DISIssue_SlipNumber between nullif(SlipNumberFrom, '')::bigint and nullif(SlipNumberTo, '')::bigint);
   if CreateOrModifyFlag = 'G' then
-    open slips for select ClientName, BenAccountID, SlipType, SlipNumber, to_char(IssueDate, 'DD Mon YYYY') as IssueDate from dis_slips order by SrNo;
+    open slips for select ClientName as "ClientName", BenAccountID as "BenAccountID", SlipType as "SlipType", SlipNumber as "SlipNumber", to_char(IssueDate, 'DD Mon YYYY') as "IssueDate" from dis_slips order by SrNo;
     return next slips;
     return;
   end if;
@@ -269,12 +269,12 @@ begin
       from master_mainaccount where mainaccount_accountcode = BankId and exists (select 1 from preview);
     open t1 for select ClientName, BranchName, CustomerBankname, Amount from preview;
     open t2 for select ClientID as "ClientID", Amount as "Amount", fordate as "Date" from preview;
-    open t3 for select ClientName as "Client Name", BranchName as "Branch", CustomerBankname as "Bank Details", Amount from preview;
+    open t3 for select ClientName as "Client Name", BranchName as "Branch", CustomerBankname as "Bank Details", Amount as "Amount" from preview;
     return next t0; return next t1; return next t2; return next t3;
   else
     open t0 for select generated as GeneRate, fordate as TransFerDate, ClientName, BranchName, ScripName as Scripname, ISIN, Qty, FromAc, ToAc from preview;
     open t1 for select ClientID as "ClientID", ScripName as "ScripName", ISIN as "ISIN", Qty as "Qty", FromAccount as "FromAccount", ToAc as "ToAccount" from preview;
-    open t2 for select ClientName as "Client Name", BranchName as "Branch", ScripName as "Scrip", ISIN, Qty, FromAc as "From A/c", ToAc as "To A/c" from preview;
+    open t2 for select ClientName as "Client Name", BranchName as "Branch", ScripName as "Scrip", ISIN as "ISIN", Qty as "Qty", FromAc as "From A/c", ToAc as "To A/c" from preview;
     return next t0; return next t1; return next t2;
   end if;
 end $$;

@@ -21,6 +21,10 @@ public class DISMasterUploadTests
         Assert.Equal("5001,5003,5004", Slips(await page.Post("", "", ("btnGenerate", "Generate"), ("ComboSlipType", "1"))));
         Assert.Equal("5003", Slips(await page.Post("", "", ("btnGenerate", "Generate"), ("ComboSlipType", "0"), ("rbSlip", "S"), ("TxtSlipFrom", "5003"))));
         Assert.Equal("5002,5003", Slips(await page.Post("", "", ("btnGenerate", "Generate"), ("rbSlip", "S"), ("rbSliptype", "R"), ("TxtSlipFrom", "5002"), ("TxtSlipTo", "5003"))));
+        // An empty slip number finds nothing, and the grid keeps none of the slips listed before.
+        html = await page.Post("", "", ("btnGenerate", "Generate"), ("rbSliptype", "S"), ("TxtSlipFrom", ""));
+        Assert.Contains("<script>HideExport();</script>", html);
+        Assert.Equal("", Slips(html));
         html = await page.Post("", "", ("btnGenerate", "Generate"), ("rbSlip", "A"), ("dtIssueFrom", "2020-01-01"), ("dtIssueTo", "2020-01-31"));
         Assert.Contains("<script>HideExport();</script>", html);
     }
@@ -48,7 +52,7 @@ public class DISMasterUploadTests
         string query = reply[(reply.IndexOf("AjaxQuery~") + 10)..];
         Assert.StartsWith("(Select  distinct NsdlClients_BenFirstHolderName", query);
 
-        var list = await page.Text("GenericAjaxList.ashx?letters=" + Uri.EscapeDataString("BEE") + "&search=" + Uri.EscapeDataString(query));
+        var list = await page.Text("GenericAjaxList.ashx?letters=" + Uri.EscapeDataString("bee") + "&search=" + Uri.EscapeDataString(query));
         Assert.Equal("BEENA SHAH [10005678]\tClients@BEENA SHAH [10005678]@10005678\n", list);
         Assert.Contains("CHARU MEHTA [10009012]", await page.Text("GenericAjaxList.ashx?letters=9012&search=" + Uri.EscapeDataString(query)));
 

@@ -34,6 +34,8 @@
             if (kind == 'AjaxQuery') ajaxQuery = value;
             if (kind == 'Clients') $('HiddenField_Client').value = value;
         }
+        // After a postback with "Selected" still chosen, the picker asks for its list query again.
+        window.addEventListener('load', function () { if (checked('rbUser', 'S')) CallServer1('CallAjax-Client', ''); });
         function ShowExport() { $('trExport').style.display = ''; }
         function HideExport() { $('trExport').style.display = 'none'; }
     </script>
@@ -74,7 +76,7 @@
                 <asp:DropDownList ID="ddlMode" runat="server"><asp:ListItem Value="C">Create</asp:ListItem><asp:ListItem Value="M">Modify</asp:ListItem></asp:DropDownList>
                 <asp:Button ID="btnExport" runat="server" Text="Export" OnClick="btnExport_Click" /></td></tr>
         </table>
-        <asp:GridView ID="GvShow" runat="server" />
+        <asp:GridView ID="GvShow" runat="server" EnableViewState="false" />
     </form>
 </body>
 </html>
