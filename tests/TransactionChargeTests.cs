@@ -90,8 +90,11 @@ public class TransactionChargeTests
         html = await page.Post("TransactionGrid", "Filter|", ("TransactionGrid$Filter$r", "transaction"));
         Assert.Contains("Securities Transaction Tax", html);
         Assert.DoesNotContain("<td>Brokerage</td>", html);
+        html = await page.Post("TransactionGrid", "Filter|", ("TransactionGrid$Filter$r", ""), ("TransactionGrid$Filter$produtname", "[ NIFTY ]"));
+        Assert.Contains("<td>Nifty Futures [ NIFTY ] </td>", html);
+        Assert.DoesNotContain("<td>Brokerage</td>", html);
 
-        html = await page.Post("TransactionGrid", "Sort|TranCharge_Rate1", ("TransactionGrid$Filter$r", ""));
+        html = await page.Post("TransactionGrid", "Sort|TranCharge_Rate1", ("TransactionGrid$Filter$produtname", ""));
         Assert.True(html.IndexOf("0.0250") < html.IndexOf("0.0300"));
         html = await page.Post("TransactionGrid", "Callback|Refresh");
         Assert.True(html.IndexOf("0.0300") < html.IndexOf("0.0250"));

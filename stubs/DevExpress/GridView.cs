@@ -7,6 +7,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
@@ -123,12 +124,13 @@ namespace DevExpress.Web.ASPxGridView
             return Settings.ShowFilterRow ? Page.Request.Form[UniqueID + "$Filter$" + column.FieldName] ?? "" : "";
         }
 
-        // The rows as shown: the filter row's texts match anywhere in the cell, then the header's sort.
+        // The rows as shown: the filter row's texts match literally anywhere in the cell ([, ], * and %
+        // bracketed, as a DataView pattern escapes them), then the header's sort.
         internal DataView VisibleRows()
         {
             if (bound == null) DataBind();
             string filter = string.Join(" and ", DataColumns.Where(c => FilterValue(c) != "")
-                .Select(c => "Convert([" + c.FieldName + "], 'System.String') like '%" + FilterValue(c).Replace("'", "''") + "%'"));
+                .Select(c => "Convert([" + c.FieldName + "], 'System.String') like '%" + Regex.Replace(FilterValue(c), @"[\[\]*%]", "[$0]").Replace("'", "''") + "%'"));
             return new DataView(bound.Table, filter, (string)ViewState["Sort"] ?? "", DataViewRowState.CurrentRows);
         }
 
