@@ -60,6 +60,24 @@ public class TransactionChargeTests
     }
 
     [Fact]
+    public async Task WithNoExchangeSegmentOfTheUsersSegmentTheListIsEmptyAndDeleteStillWorks()
+    {
+        int only = Charge("BRKG", "COM", 0.08m, "2025-04-01", null);
+        WebForm.Scalar("update tbl_master_segment set seg_name = 'MCX-CM' where seg_id = 1");
+        try
+        {
+            var page = new WebForm();
+            string html = await page.Get(Page);
+            Assert.Equal(200, (int)page.Response.StatusCode);
+            Assert.DoesNotContain("Delete|", html);
+            await page.Post("TransactionGrid", $"Delete|{only}");
+            Assert.Equal(200, (int)page.Response.StatusCode);
+            Assert.Null(WebForm.Scalar($"select 1 from Config_TranCharge where TranCharge_ID = {only}"));
+        }
+        finally { WebForm.Scalar("update tbl_master_segment set seg_name = 'NSE-CM' where seg_id = 1"); }
+    }
+
+    [Fact]
     public async Task EachExportChoiceDownloadsTheListedRows()
     {
         var page = new WebForm();

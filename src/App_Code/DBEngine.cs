@@ -81,10 +81,12 @@ public class DBEngine
 
     /// <summary>
     /// The page is open when tbl_trans_menu links it in the user's segment; else the response ends
-    /// with 403.
+    /// with 403. A session without a user is left to the page, which signs off.
     /// </summary>
     public void Call_CheckPageaccessebility(string url)
     {
+        if (HttpContext.Current.Session["userid"] == null)
+            return;
         SqlCommand cmd = new SqlCommand("select mnu_id from tbl_trans_menu where mnu_menuLink like @link and mnu_segmentid=@segment");
         string[] segments = new Uri(url).Segments;
         cmd.Parameters.AddWithValue("@link", "%" + segments[segments.Length - 1] + "%");

@@ -26,6 +26,7 @@ public partial class management_GenerateQtrTransfers : System.Web.UI.Page, Syste
             if (HttpContext.Current.Session["userid"] == null)
             {
                 this.Page.ClientScript.RegisterStartupScript(this.GetType(), "SighOff", "<script>SignOff();</script>");
+                return;
             }
             if (!IsPostBack)
             {
@@ -61,11 +62,11 @@ public partial class management_GenerateQtrTransfers : System.Web.UI.Page, Syste
 
             procedure();
             // This reads back what procedure() stored. When no menu row matched, it is the
-            // previous request's DataSet, or null on the first show, and null fails on the line
-            // below.
+            // previous request's DataSet, or null on the first show, which shows as an empty
+            // result.
             ds = (DataSet)ViewState["dataset"];
 
-            if (ds.Tables[0].Rows.Count > 0)
+            if (ds != null && ds.Tables[0].Rows.Count > 0)
             {
                 // Row 0 of table 0 carries the flag for the whole preview. "0" enables both
                 // generate buttons and "1" disables them, so releases cannot be posted twice. Any
@@ -448,8 +449,9 @@ public partial class management_GenerateQtrTransfers : System.Web.UI.Page, Syste
             string cs = ConfigurationManager.AppSettings["DBConnectionDefault"];
 
             // Both commands share one connection, with no transaction around them. If the second
-            // call fails, the first call's effect stays in place, and the exception skips Close.
-            SqlConnection conn = new SqlConnection(cs);
+            // call fails, the first call's effect stays in place.
+            using (SqlConnection conn = new SqlConnection(cs))
+            {
             conn.Open();
 
             SqlCommand cmd;
@@ -480,6 +482,7 @@ public partial class management_GenerateQtrTransfers : System.Web.UI.Page, Syste
 
 
              conn.Close();
+            }
 
              ScriptManager.RegisterStartupScript(this, GetType(), "FnGenerate", "FnGenerate(4);", true);
         }
@@ -500,7 +503,8 @@ public partial class management_GenerateQtrTransfers : System.Web.UI.Page, Syste
             string data = oconverter.ConvertDataTableToXML(dt);
             string cs = ConfigurationManager.AppSettings["DBConnectionDefault"];
 
-            SqlConnection conn = new SqlConnection(cs);
+            using (SqlConnection conn = new SqlConnection(cs))
+            {
             conn.Open();
 
             SqlCommand cmd;
@@ -537,6 +541,7 @@ public partial class management_GenerateQtrTransfers : System.Web.UI.Page, Syste
 
 
             conn.Close();
+            }
 
             ScriptManager.RegisterStartupScript(this, GetType(), "FnGenerate", "FnGenerate(4);", true);
         }
@@ -549,7 +554,8 @@ public partial class management_GenerateQtrTransfers : System.Web.UI.Page, Syste
         {
             string cs = ConfigurationManager.AppSettings["DBConnectionDefault"];
 
-            SqlConnection conn = new SqlConnection(cs);
+            using (SqlConnection conn = new SqlConnection(cs))
+            {
             conn.Open();
 
             SqlCommand cmd;
@@ -562,6 +568,7 @@ public partial class management_GenerateQtrTransfers : System.Web.UI.Page, Syste
             cmd.ExecuteNonQuery();
 
             conn.Close();
+            }
             ScriptManager.RegisterStartupScript(this, GetType(), "FnGenerate", "FnGenerate(4);", true);
         }
 

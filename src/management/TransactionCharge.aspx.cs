@@ -34,6 +34,7 @@ public partial class management_TransactionCharge : System.Web.UI.Page
         if (HttpContext.Current.Session["userid"] == null)
         {
             this.Page.ClientScript.RegisterStartupScript(this.GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
 
         //exch-segment ID
@@ -42,7 +43,7 @@ public partial class management_TransactionCharge : System.Web.UI.Page
         DataTable dtLastcompany = dbengine.GetCompanyDetail(HttpContext.Current.Session["LastCompany"].ToString(), HttpContext.Current.Session["usersegid"].ToString());
         companydetail = dtLastcompany.Rows[0]["Exch_SegmentID"].ToString();
 
-        string exch_id = "";
+        string exch_id = "NULL"; // no segment matched: "=NULL" lists no row
        
 
         string[,] exchID = dbengine.GetFieldValue("(select A.EXCH_INTERNALID AS exch_internalId ,isnull((TME.EXH_ShortName + '-' + A.EXCH_SEGMENTID),exch_membershipType) AS segment_name from (SELECT TMCE.* FROM TBL_MASTER_COMPANYEXCHANGE AS TMCE WHERE  TMCE.EXCH_COMPID='" + Session["LastCompany"].ToString() + "' ) AS A LEFT OUTER JOIN   TBL_MASTER_EXCHANGE AS TME ON TME.EXH_CNTID=A.EXCH_EXCHID) as K", "exch_internalId", " ltrim(rtrim(segment_name)) in(select ltrim(rtrim(seg_name)) from tbl_master_segment where seg_id='" + System.Web.HttpContext.Current.Session["userlastsegment"].ToString() + "')", 1);
@@ -102,7 +103,7 @@ public partial class management_TransactionCharge : System.Web.UI.Page
 
     protected void TransactionGrid_RowDeleting(object sender, DevExpress.Web.Data.ASPxDataDeletingEventArgs e)
     {
-        string exch_id = "";
+        string exch_id = "NULL"; // no segment matched: "=NULL" lists no row
 
 
         string[,] exchID = oDBEngine.GetFieldValue("(select A.EXCH_INTERNALID AS exch_internalId ,isnull((TME.EXH_ShortName + '-' + A.EXCH_SEGMENTID),exch_membershipType) AS segment_name from (SELECT TMCE.* FROM TBL_MASTER_COMPANYEXCHANGE AS TMCE WHERE  TMCE.EXCH_COMPID='" + Session["LastCompany"].ToString() + "' ) AS A LEFT OUTER JOIN   TBL_MASTER_EXCHANGE AS TME ON TME.EXH_CNTID=A.EXCH_EXCHID) as K", "exch_internalId", " ltrim(rtrim(segment_name)) in(select ltrim(rtrim(seg_name)) from tbl_master_segment where seg_id='" + System.Web.HttpContext.Current.Session["userlastsegment"].ToString() + "')", 1);
@@ -129,7 +130,8 @@ public partial class management_TransactionCharge : System.Web.UI.Page
         string TranCharge_PrdType = dt.Rows[0]["TranCharge_PrdType"].ToString();
         string TranCharge_AssetID = dt.Rows[0]["TranCharge_AssetID"].ToString();
         string connectionString = ConfigurationManager.AppSettings["DBConnectionDefault"];
-        SqlConnection con = new SqlConnection(connectionString);
+        using (SqlConnection con = new SqlConnection(connectionString))
+        {
         con.Open();
         SqlCommand cmd = new SqlCommand("TransactionCharge_Delete", con);
         cmd.CommandType = CommandType.StoredProcedure;
@@ -143,11 +145,12 @@ public partial class management_TransactionCharge : System.Web.UI.Page
         cmd.Parameters.AddWithValue("@TranCharge_AssetID", TranCharge_AssetID);
         cmd.ExecuteNonQuery();
         con.Close();
+        }
 
 
         DataTable dt1 = new DataTable();
         dt1 = oDBEngine.GetDataTable("SELECT b.*,c.ddd FROM (SELECT a.*,MC.cmp_Name "
-         + "  FROM (SELECT TC.TranCharge_CompanyID,cast(TC.TranCharge_Rate1 as decimal(18,4))as TranCharge_Rate1,TC.TranCharge_ExchangeSegmentID,TC.TranCharge_ID,Convert(varchar(12),TranCharge_DateFrom,106) as TranCharge_DateFrom,Convert(varchar(12),TranCharge_DateTo,106) as TranCharge_DateTo,TC.TranCharge_STApplicable,TC.TranCharge_ApplicableFor ,isnull(TC.TranCharge_Group,'') [TranCharge_Group],isnull(TC.TranCharge_PrdType,'ALL') [TranCharge_PrdType],TranCharge_ChargeGroupID,TranCharge_ProductSeriesID,case when TranCharge_ProductSeriesID is null then 'ALL' when TranCharge_ProductSeriesID=0 then 'ALL' else (select (isnull(Products_Name,''))+' [ ' + Products_Shortname+' ] ' from Master_Products where Products_ID=TC.TranCharge_ProductSeriesID ) end as produtname,(select (isnull(Products_Name,''))+' [ ' + Products_Shortname+' ] ' from Master_Products where Products_ID=TC.TranCharge_AssetID ) as assetname,(select ChargeGroup_Name from Master_ChargeGroup as mcg where mcg.ChargeGroup_Code=TC.TranCharge_ChargeGroupID and  mcg.ChargeGroup_Type='2') as r FROM Config_TranCharge AS TC) AS a "
+         + "  FROM (SELECT TC.TranCharge_CompanyID,cast(TC.TranCharge_Rate1 as decimal(18,4))as TranCharge_Rate1,TC.TranCharge_ExchangeSegmentID,TC.TranCharge_ID,Convert(varchar(12),TranCharge_DateFrom,106) as TranCharge_DateFrom,Convert(varchar(12),TranCharge_DateTo,106) as TranCharge_DateTo,TC.TranCharge_STApplicable,TC.TranCharge_ApplicableFor ,isnull(TC.TranCharge_Group,'') [TranCharge_Group],isnull(TC.TranCharge_PrdType,'ALL') [TranCharge_PrdType],TranCharge_ChargeGroupID,TranCharge_ProductSeriesID,case when TranCharge_ProductSeriesID is null then 'ALL' when TranCharge_ProductSeriesID=0 then 'ALL' else (select (isnull(Products_Name,''))+' [ ' + Products_Shortname+' ] ' from Master_Products where Products_ID=TC.TranCharge_ProductSeriesID ) end as produtname,isnull((select (isnull(Products_Name,''))+' [ ' + Products_Shortname+' ] ' from Master_Products where Products_ID=TC.TranCharge_AssetID ),'ALL') as assetname,(select ChargeGroup_Name from Master_ChargeGroup as mcg where mcg.ChargeGroup_Code=TC.TranCharge_ChargeGroupID and  mcg.ChargeGroup_Type='2') as r FROM Config_TranCharge AS TC) AS a "
          + "  LEFT OUTER JOIN tbl_master_company as MC ON a.TranCharge_CompanyID=MC.cmp_internalid)as b    LEFT OUTER JOIN "
          + "(SELECT TMCE.exch_internalID, convert(varchar,TME.exh_shortName)+'_' +convert(varchar,TMCE.exch_segmentId) as 'ddd' FROM tbl_master_companyExchange "
          + "AS TMCE  LEFT OUTER JOIN tbl_master_exchange AS TME ON TME.exh_cntId=TMCE.exch_exchId) AS C ON b.TranCharge_ExchangeSegmentID=c.exch_internalID where TranCharge_ExchangeSegmentID=" + exch_id);
